@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+
+namespace InsMan.Cmn
+{
+    // ジョブキューイング型
+    public class WorkerThread : IDisposable
+    {
+        private Queue<Action> jobs = new Queue<Action>();
+        private volatile bool running = true;
+        private ManualResetEvent ev = new ManualResetEvent(false);
+
+        public WorkerThread()
+        {
+            ThreadPool.QueueUserWorkItem(new WaitCallback(Execute));
+        }
+
+        private void Execute(object o)
+        {
+            while (ev.WaitOne())
+            {
+                if (!this.running)
+                {
+                    break;
+                }
+
+                var job = (Action)null;
+                lock (this.jobs)
+                {
+                    if (0 < jobs.Count)
+                    {
+                        job = jobs.Dequeue();
+                    }
+                    else
+                    {
+                        ev.Reset();
+                    }
+                }
+
+                if (job != null)
+                {
+                    job();
+                }
+            }
+        }
+
+        public void Add(Action job)
+        {
+            lock (this.jobs)
+            {
+                this.jobs.Enqueue(job);
+                ev.Set();
+            }
+        }
+
+        public bool JobExists()
+        {
+            return 0 < jobs.Count;
+        }
+
+        public void Dispose()
+        {
+            this.running = false;
+            this.ev.Set();
+        }
+    }
+}
