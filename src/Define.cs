@@ -56,7 +56,8 @@ namespace InsMan
     public enum NetConnectionType
     {
         Online,
-        Offline
+        Offline,
+        Intranet
     }
 
     public enum EnterpriseShape

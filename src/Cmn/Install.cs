@@ -13,8 +13,6 @@ using InsMan.InsPage;
 using InsMan.Window;
 using Ionic.Zip;
 using Microsoft.WindowsAPICodePack.Dialogs;
-using Microsoft.WindowsAPICodePack.Taskbar;
-using MyWebClient;
 
 namespace InsMan.Cmn
 {

@@ -6,7 +6,7 @@ namespace InsMan.Cmn {
 
 		public static void ExtractResourceToFile(string resourceName, string filename) {
 			//ファイルが存在していなければリソースからファイルを展開
-			if (!File.Exists(filename)) {
+			if (!System.IO.File.Exists(filename)) {
 				using (Stream s = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
 				using (FileStream fs = new FileStream(filename, FileMode.Create)) {
 

@@ -250,7 +250,7 @@ namespace InsMan.Cmn
             List<LiInfo> newList = new List<LiInfo>();
             foreach (ProductShape shape in Enum.GetValues(typeof(ProductShape)))
             {
-                if (shape == ProductShape.Nothing || shape == ProductShape.CpuInfo)
+                if (shape == ProductShape.Non || shape == ProductShape.CpuInfo)
                 {
                     continue;
                 }

@@ -94,12 +94,12 @@ namespace InsMan.Flow
                 }
                 catch (Exception e)
                 {
-                    Cmn.Log.InstallStep($"{uri}のアクセス失敗：" + e.Message, isSuccess: true);
+                    Cmn.Log.InstallStep($"{uri}のアクセス失敗：" + e.Message, error: false);
                     return false;
                 }
                 finally
                 {
-                    Cmn.Log.InstallStep($"初期会社名登録終了", isSuccess: true);
+                    Cmn.Log.InstallStep($"初期会社名登録終了", error: false);
                 }
             }
         }
@@ -164,7 +164,7 @@ namespace InsMan.Flow
                 //製品情報を登録する
                 await EndInstallProc(installdir);
             };
-            if (!Cmn.Install.ShowPage(beginPage: page, width: 480, height: 600))
+            if (!Cmn.Install.ShowPage(page, windowHeight: 600, windowWidth: 480))
             {
                 return false;
             }

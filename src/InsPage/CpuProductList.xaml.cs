@@ -204,7 +204,7 @@ namespace InsMan.InsPage
             if (Cmn.File.ExistTargetDir(this.textBoxSavePath_AsCloud.Text) &&
                 this.Mode == InstallMode.New)
             {
-                var result = MessageBox.Show(
+                var result = System.Windows.MessageBox.Show(
                     string.Format("インストール先「{0}」が既に存在しています。インストールを実行してもよろしいですか？", this.textBoxSavePath_AsCloud.Text),
                     Install.MakeTitleText(), MessageBoxButton.YesNo, MessageBoxImage.Warning);
 

@@ -9,6 +9,8 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using InsMan.Cmn;
 using System.Text;
+using File = System.IO.File;
+using Path = System.IO.Path;
 
 namespace InsMan.InsPage
 {

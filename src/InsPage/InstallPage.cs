@@ -1658,7 +1658,7 @@ namespace InsMan.InsPage
             Install.GetRepairProductDataList(ref productList, installConfig, liInfo, installedList);
 
             //クイック修復（最新のバージョンに入れ替えるだけ）の場合にはプログラムのみを修復対象とする
-            if (mode == RepairMode.Quick)
+            if (mode == RepairMode.Program)
             {
                 productList.RemoveAll(p => !Config.IsProgramData(p.DataIdShape));
             }

@@ -12,6 +12,7 @@ using InsMan;
 using InsMan.Cmn;
 using InsMan.Flow;
 using System.IO;
+using Path = System.IO.Path;
 
 namespace InsMan.InsPage
 {

@@ -8,7 +8,7 @@ namespace InsMan.InsPage
     /// <summary>
     /// PRContentsWindow.xaml の相互作用ロジック
     /// </summary>
-    public partial class PRContentsWindow : Window
+    public partial class PRContentsWindow : System.Windows.Window
     {
         public List<InstallProduct> needInstallContentsList { get; set; } = new List<InstallProduct>();
 

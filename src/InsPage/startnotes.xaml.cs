@@ -1,18 +1,17 @@
 using InsMan.Cmn;
 using System.Windows;
 using System.Windows.Controls;
-using static InsMan.InsPage.CaptionChangePageCtrl;
-using static InsMan.Cmn.LogForm;
 
 namespace InsMan.InsPage
 {
     /// <summary>
     /// StartNotes.xaml の相互作用ロジック
     /// </summary>
-    public partial class StartNotes : Window, IPageControl
+    public partial class StartNotes : InstallPage, IPageControl
     {
         public static string TenpuPath = Path.Ini2LocalProgram() + @"\AsInstaller.order";
         public static string DLLPath;
+        public NetConnectionType NetConnectionType { get; set; }
 
         public StartNotes()
         {
@@ -25,6 +24,11 @@ namespace InsMan.InsPage
                 Width = 480;
             }
             tbTitle.Text = Config.物件管理クラウド + "をインストールします";
+        }
+
+        private void buttonNext_Click(object sender, RoutedEventArgs e)
+        {
+            OnOk();
         }
 
     }
