@@ -111,6 +111,15 @@ namespace InsMan.Tests
             // 初期会社登録がサーバーに届く
             var companies = JObject.Parse(System.IO.File.ReadAllText(Path.Combine(dataDir, "companies.json")));
             Assert.Equal("pass", (string)companies["C001"]["password"]);
+
+            // InitUserInfoの後のログがサーバーに届く
+            Log.WaitPostEnd();
+            var log = Path.Combine(dataDir, "log.txt");
+            for (int i = 0; i < 50 && !(System.IO.File.Exists(log) && System.IO.File.ReadAllText(log).Contains("初期会社名登録終了")); i++)
+            {
+                await Task.Delay(100);
+            }
+            Assert.Contains("初期会社名登録終了", System.IO.File.ReadAllText(log));
         }
 
         [Fact]
@@ -203,6 +212,7 @@ namespace InsMan.Tests
             Cmn.File.CreateDir(installDir);
             try
             {
+                Assert.True(await Install.DownloadAndCheckSecurityInstallation(product));
                 Assert.True(await Install.DownloadResumeTaskAsync(product));
                 Assert.True(await Install.ExtractResumeTaskAsync(product, installDir, Config.GetOverWriteIgnoreList(ProductShape.AsCloud, installDir)));
                 Assert.Equal("1.0.1", System.IO.File.ReadAllText(Path.Combine(installDir, "as-cloud.exe")));
