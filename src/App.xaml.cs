@@ -31,19 +31,30 @@ namespace InsMan
                 //アンインストール
                 Flow.Uninstaller.Uninstall();
             }
-            else if (args.TryGetValue(CommandKey.UpdateProductId, out string productId))
-            {
-                //製品の更新
-                Cmn.Install.ShowPage(new Update() { UpdateProductShape = (ProductShape)int.Parse(productId), UpdateModlueProcessId = updateProcessId }, 480, 600);
-            }
             else
             {
                 //プロキシ認証（つながらなくても続ける：ライセンス確認で分かる）
-                Cmn.Proxy.Check();
-
-                //新規・修復・差分インストール
-                if (!Flow.Installer.ServerMaintenanceCheck())
+                try
                 {
+                    Cmn.Proxy.Check();
+                }
+                catch (Exception)
+                {
+                    //認証し直しても接続できないときも続ける
+                }
+
+                if (Flow.Installer.ServerMaintenanceCheck())
+                {
+                    //サーバーメンテナンス中は終了
+                }
+                else if (args.TryGetValue(CommandKey.UpdateProductId, out string productId))
+                {
+                    //製品の更新
+                    Cmn.Install.ShowPage(new Update() { UpdateProductShape = (ProductShape)int.Parse(productId), UpdateModlueProcessId = updateProcessId }, 480, 600);
+                }
+                else
+                {
+                    //新規・修復・差分インストール
                     args.TryGetValue(CommandKey.UpdatePath, out string updatePath);
                     Flow.Installer.Install(Cmn.Install.GetEmbeddedAccount(), updatePath, updateProcessId);
                 }
