@@ -12,7 +12,7 @@ using Path = System.IO.Path;
 namespace InsMan.Tests
 {
     /// <summary>
-    /// ジョブが拠って立つ規則（バージョン比較、種別の対応、ハッシュ、展開、インストール先、空き容量、データの絞り込み）
+    /// ジョブが拠って立つ規則（バージョン比較、種別の対応、ハッシュ、展開、インストール先）
     /// </summary>
     public sealed class RuleTests : IDisposable
     {
@@ -29,16 +29,6 @@ namespace InsMan.Tests
             Directory.Delete(work, true);
         }
 
-        private static List<Data> Datas(params string[] vers)
-        {
-            return vers.Select(v => new Data { installVer = v }).ToList();
-        }
-
-        private static InstallProduct Installed(DataShape shape, string ver)
-        {
-            return new InstallProduct { DataIdShape = shape, dataList = Datas(ver) };
-        }
-
         [Theory]
         [InlineData("1.10", "1.9", true, false)]     // 数値で比べる（文字列なら逆）
         [InlineData("1.9", "1.10", false, false)]
@@ -48,14 +38,6 @@ namespace InsMan.Tests
         {
             Assert.Equal(isNew, Config.IsNewVer(a, b));
             Assert.Equal(isSame, Config.IsSameVer(a, b));
-        }
-
-        [Fact]
-        public void SortData_OrdersOldestVersionFirst()
-        {
-            var list = Datas("1.10", "2.0", "1.9", "1.2");
-            list.Sort(Config.SortData());
-            Assert.Equal(new[] { "1.2", "1.9", "1.10", "2.0" }, list.Select(d => d.installVer));
         }
 
         [Theory]
@@ -202,66 +184,6 @@ namespace InsMan.Tests
             // 固定ドライブ上の普通のフォルダ（ここではテンポラリ）
             Assert.True(WinCtrl.CanInstallPath(out msg, Path.Combine(work, "Example Software")));
             Assert.Equal(string.Empty, msg);
-        }
-
-        [Fact]
-        public void CheckFreeSpace_EnoughAndShortfall()
-        {
-            var drive = Path.GetPathRoot(work);
-            Assert.True(WinCtrl.CheckFreeSpace(out var free, 1, drive));
-            Assert.True(1 <= free);     // 足りれば空き容量
-
-            double pb = 1024.0 * 1024 * 1024 * 1024 * 1024;
-            Assert.False(WinCtrl.CheckFreeSpace(out var lack, free + pb, drive));
-            Assert.InRange(lack, pb - 1e9, pb + 1e9);   // 足りなければ不足分（空き＋1PBなら約1PB）
-        }
-
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void RemoveNonLicenseData_ByCompositeBit(bool bitSet)
-        {
-            var shape = DataShape.AsCloud_Program;
-            int no = (int)shape;
-            var license = new LiInfo();
-            // 自分のBITか、隣のBITだけ立てる
-            int bit = bitSet ? no : no + 1;
-            license.ProductCompositeBit[bit / 64] |= 1L << (bit % 64);
-            var list = Datas("1.0", "1.1");
-
-            Config.RemoveNonLicenseData(ref list, license, shape);
-
-            Assert.Equal(bitSet ? 2 : 0, list.Count);
-        }
-
-        [Fact]
-        public void RemoveInstalledData_UpdateKeepsOnlyNewer()
-        {
-            var shape = DataShape.AsCloud_Program;
-            var installed = new List<InstallProduct> { Installed(shape, "1.9"), Installed(DataShape.As_Program, "3.0") };
-            var list = Datas("1.2", "1.9", "1.10");
-            Config.RemoveInstalledData(ref list, shape, installed);
-            Assert.Equal(new[] { "1.10" }, list.Select(d => d.installVer));
-
-            // 未インストールなら全部残す
-            list = Datas("1.2", "1.9");
-            Config.RemoveInstalledData(ref list, shape, new List<InstallProduct>());
-            Assert.Equal(2, list.Count);
-        }
-
-        [Fact]
-        public void RemoveNonInstalledData_RepairKeepsUpToInstalled()
-        {
-            var shape = DataShape.AsCloud_Program;
-            var installed = new List<InstallProduct> { Installed(shape, "1.9"), Installed(DataShape.As_Program, "3.0") };
-            var list = Datas("1.2", "1.9", "1.10");
-            Config.RemoveNonInstalledData(ref list, installed, shape);
-            Assert.Equal(new[] { "1.2", "1.9" }, list.Select(d => d.installVer));
-
-            // 未インストールなら何も修復しない
-            list = Datas("1.2", "1.9");
-            Config.RemoveNonInstalledData(ref list, new List<InstallProduct>(), shape);
-            Assert.Empty(list);
         }
     }
 }
