@@ -34,14 +34,7 @@ namespace InsMan
             else
             {
                 //プロキシ認証（つながらなくても続ける：ライセンス確認で分かる）
-                try
-                {
-                    Cmn.Proxy.Check();
-                }
-                catch (Exception)
-                {
-                    //認証し直しても接続できないときも続ける
-                }
+                Cmn.Proxy.Check();
 
                 if (Flow.Installer.ServerMaintenanceCheck())
                 {

@@ -772,15 +772,15 @@ namespace InsMan.Cmn
         /// <param name="size">ファイルサイズ ex. 入力ファイル=2MB=2*1024*1024byte</param>
         /// <param name="multipartSplitCount">分割数 ex. 2</param>
         /// <returns>分割容量（MB） ex. 1</returns>
-        public static List<int> GetChunkCount(int size, int multipartSplitCount)
+        public static List<int> GetChunkCount(long size, int multipartSplitCount)
         {
             var ret = new List<int>();
             for (int i = 1; i < 100; i++)
             {
                 int calcSize = 1024 * 1024 * i;
-                int calcMultipartSplitCount = size / calcSize;
-                int r = calcMultipartSplitCount * calcSize;
-                int answerSplit = (size - r == 0) ? calcMultipartSplitCount : calcMultipartSplitCount + 1;
+                long calcMultipartSplitCount = size / calcSize;
+                long r = calcMultipartSplitCount * calcSize;
+                long answerSplit = (size - r == 0) ? calcMultipartSplitCount : calcMultipartSplitCount + 1;
                 if (answerSplit == multipartSplitCount)
                 {
                     ret.Add(i);
@@ -805,7 +805,7 @@ namespace InsMan.Cmn
 
             using (var stream = System.IO.File.OpenRead(filePath))
             {
-                var counts = GetChunkCount((int)stream.Length, multipartSplitCount);
+                var counts = GetChunkCount(stream.Length, multipartSplitCount);
                 for (int i = 0; i < counts.Count; i++)
                 {
                     var chunk = counts[i];
@@ -888,10 +888,10 @@ namespace InsMan.Cmn
             int chunkSize = 1024 * 1024 * chunkCount;
 
             // 分割数
-            int count = (int)stream.Length / chunkSize;
+            int count = (int)(stream.Length / chunkSize);
 
             // 余分な分のサイズ
-            var rest = stream.Length - chunkSize * count;
+            var rest = stream.Length - (long)chunkSize * count;
             stream.Position = 0;
 
             // 生のバイナリ値を保存していく

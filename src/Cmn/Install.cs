@@ -310,6 +310,10 @@ namespace InsMan.Cmn
 		}
 		public static async Task<bool> ExtractTaskAsync(InstallProduct info, String installDir)
 		{
+			if (!InsMan.Cmn.File.DeleteAllFiles(installDir))
+			{
+				return false;
+			}
 			foreach (var data in info.dataList)
 			{
 				foreach (var dataPath in data.dataPath)
@@ -323,10 +327,6 @@ namespace InsMan.Cmn
 					Log.ExtractStart(info.ProductIdShape, info.DataIdShape, data.installVer);
 					using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(dataPath.localPath))
 					{
-						if (!InsMan.Cmn.File.DeleteAllFiles(installDir))
-						{
-							return false;
-						}
 						if (!await ExtractInstallDataToRootTaskAsync(stream, installDir, info))
 						{
 							return false;
@@ -596,7 +596,7 @@ namespace InsMan.Cmn
 			ProductShape productShape = product.ProductIdShape;
 			String productVer = data == null ? string.Empty : data.installVer;
 			String productName = Config.GetProductName(productShape);
-			return String.Format("/Event {0} /Type {1} /Id {2} /Name \"{3}\" /Ver {4} /Path {5} /LogKey {6} /NetType {7}", eventStr, typeStr, (int)dataShape, productName, productVer, product.installTargetDir, logKey,(int)netType);
+			return String.Format("/Event {0} /Type {1} /Id {2} /Name \"{3}\" /Ver {4} /Path \"{5}\" /LogKey {6} /NetType {7}", eventStr, typeStr, (int)dataShape, productName, productVer, product.installTargetDir, logKey,(int)netType);
 		}
 
 		public static void SortInstallVer(ref InstallProduct product)
@@ -714,7 +714,7 @@ namespace InsMan.Cmn
 					}
 				};
 				p.Start();
-				p.WaitForExitAsync();
+				p.WaitForExit();
 			}
 			catch (Exception e)
 			{

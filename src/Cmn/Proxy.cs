@@ -168,8 +168,8 @@ namespace InsMan.Cmn
             }
             catch (Exception)
             {
-                //バージョンチェック側でエラーが発生してキャッチするので
-                throw;
+                //認証情報でも接続できない
+                return false;
             }
         }
     }

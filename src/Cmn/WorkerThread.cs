@@ -40,7 +40,14 @@ namespace InsMan.Cmn
 
                 if (job != null)
                 {
-                    job();
+                    try
+                    {
+                        job();
+                    }
+                    catch (Exception)
+                    {
+                        // 失敗したジョブで残りのジョブを止めない
+                    }
                 }
             }
         }

@@ -13,7 +13,7 @@ namespace Installation
 
 		static int Main(string[] args)
 		{
-			// 「/キー 値」の並び（値は空のことも、空白で分かれていることもある）
+			// 「/キー 値」の並び（値は一つの引数。空のこともある）
 			var arg = new Dictionary<string, string>();
 			string key = null;
 			foreach (var a in args)
@@ -25,7 +25,8 @@ namespace Installation
 				}
 				else if (key != null)
 				{
-					arg[key] = arg[key].Length == 0 ? a : arg[key] + " " + a;
+					arg[key] = a;
+					key = null;
 				}
 			}
 			// 引数なし（ダウンロード直後の起動）は何もしない

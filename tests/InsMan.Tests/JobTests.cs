@@ -33,7 +33,8 @@ namespace InsMan.Tests
         public JobTests()
         {
             dataDir = Path.Combine(work, "server");
-            installDir = Path.Combine(work, "如アップ");
+            // Program Filesの下のように空白を含むインストール先
+            installDir = Path.Combine(work, "Program Files", "如アップ");
             Directory.CreateDirectory(dataDir);
 
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -111,6 +112,23 @@ namespace InsMan.Tests
             // 初期会社登録がサーバーに届く
             var companies = JObject.Parse(System.IO.File.ReadAllText(Path.Combine(dataDir, "companies.json")));
             Assert.Equal("pass", (string)companies["C001"]["password"]);
+
+            // データが二つあっても、先に展開したもの（最初の進捗で作るファイル）は消えない
+            var first = Path.Combine(installDir, "first.dat");
+            int count = 0;
+            Install.ExtractProgressChangedHandler onExtract = (s, e, n, m, i) => { if (count++ == 0) System.IO.File.WriteAllText(first, ""); };
+            Install.OnExtractProgressChanged += onExtract;
+            try
+            {
+                var two = new[] { "InsMan.Data.AsCloudData_x64.zip", "InsMan.Data.AsCloudData_x86.zip" }
+                    .Select(zip => new Data { installVer = "1.0.0", dataPath = new List<DataPath> { new DataPath { localPath = zip } } }).ToList();
+                Assert.True(await Install.ExtractTaskAsync(new InstallProduct { ProductIdShape = ProductShape.AsCloud, DataIdShape = DataShape.AsCloud_Program, dataList = two }, installDir));
+                Assert.True(System.IO.File.Exists(first));
+            }
+            finally
+            {
+                Install.OnExtractProgressChanged -= onExtract;
+            }
 
             // InitUserInfoの後のログがサーバーに届く
             Log.WaitPostEnd();
@@ -225,6 +243,11 @@ namespace InsMan.Tests
                     .Where(t => t.Contains(installDir)).ToList();
                 Assert.Contains(msgs, m => m.Contains("Event=Before") && m.Contains("Type=Update"));
                 Assert.Contains(msgs, m => m.Contains("Event=After"));
+
+                // 退避したInstallation.exeでのアンインストールは終わるまで待つ
+                var logs = Directory.GetFiles(logDir, "Installation_*.log");
+                Assert.True(Install.DoUninstall(product));
+                Assert.Contains(Directory.GetFiles(logDir, "Installation_*.log").Except(logs), f => System.IO.File.ReadAllText(f).Contains("Event=Uninstall"));
             }
             finally
             {

@@ -119,6 +119,25 @@ namespace InsMan.Tests
             Assert.Equal(!changed, await Cmn.File.IsSameFileHash(path, etag));
         }
 
+        [Fact]
+        public async Task IsSameFileHash_MultipartEtagOfFileOver2GB()
+        {
+            // 2GB+1MBのゼロ（スパースファイル）を8MBパートで257分割
+            const int part = 8 * 1024 * 1024;
+            var path = Path.Combine(work, "large.zip");
+            using (var stream = IOFile.Create(path))
+            {
+                stream.SetLength(256L * part + 1024 * 1024);
+            }
+            using (var md5 = MD5.Create())
+            {
+                var parts = Enumerable.Repeat(md5.ComputeHash(new byte[part]), 256).SelectMany(h => h).Concat(md5.ComputeHash(new byte[1024 * 1024]));
+                var etag = Hex(md5.ComputeHash(parts.ToArray())) + "-257";
+
+                Assert.True(await Cmn.File.IsSameFileHash(path, etag));
+            }
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
@@ -169,6 +188,18 @@ namespace InsMan.Tests
             Assert.False(IOFile.Exists(tmp));
             Assert.False(IOFile.Exists(pending));
             Assert.True(IOFile.Exists(keep));
+        }
+
+        [Fact]
+        public void WorkerThread_RunsTheNextJobAfterOneThrows()
+        {
+            using (var thread = new WorkerThread())
+            using (var done = new System.Threading.ManualResetEvent(false))
+            {
+                thread.Add(() => throw new InvalidOperationException());
+                thread.Add(() => done.Set());
+                Assert.True(done.WaitOne(5000));
+            }
         }
 
         [Fact]
