@@ -641,7 +641,7 @@ namespace InsMan.InsPage
 
             InitInstallAll();
             //最大ステップ数の取得
-            InstallDataCountMax = installProductList.Sum(pro => pro.dataList.Sum(data => data.dataPath.Count()));
+            InstallDataCountMax = installProductList.Sum(pro => pro.dataList?.Sum(data => data.dataPath.Count()) ?? 0);
 
             //インストール先の作成
             CreateInstallDirs(installProductList);
@@ -1092,8 +1092,8 @@ namespace InsMan.InsPage
         {
             List<InstallProduct> dataIdInstallProductList = new List<InstallProduct>();
 
-            dataIdList.ForEach(id => {
-                dataIdInstallProductList.Add(installProductList.Find(d => d.dataId == id));
+            dataIdList.Distinct().ToList().ForEach(id => {
+                dataIdInstallProductList.AddRange(installProductList.FindAll(d => d.dataId == id));
             });
             return dataIdInstallProductList;
         }
@@ -1322,7 +1322,7 @@ namespace InsMan.InsPage
             Install.Step = 0;
             Install.OnDownloadProgressChanged += DonwloadProgressChanged;
             Install.OnAnalyseProgressChanged += AnalyseProgressChanged;
-            Install.OnExtractProgressChanged += (sender, e, nowCount, maxCount, info) => ExtractProgressChanged(sender, e, nowCount, maxCount, info);
+            Install.OnExtractProgressChanged += ExtractProgressChanged;
             File.OnCopyProgressChanged += CopyProgressChanged;
 
             //ログファイルの大きさを変える
@@ -1341,6 +1341,12 @@ namespace InsMan.InsPage
 
             //スリープOFF
             WinCtrl.DeterWindowsSleepOFF();
+
+            //進捗イベントを外す
+            Install.OnDownloadProgressChanged -= DonwloadProgressChanged;
+            Install.OnAnalyseProgressChanged -= AnalyseProgressChanged;
+            Install.OnExtractProgressChanged -= ExtractProgressChanged;
+            File.OnCopyProgressChanged -= CopyProgressChanged;
 
             EnableInputCtrl(true);
 
@@ -1461,7 +1467,7 @@ namespace InsMan.InsPage
             //一プログラムの割合
             double oneStepPer = 100.0 / maxStep;
             //現在のプログラムの現在の割合
-            double nowStepPer = percentage == 0 ? 0 : (double)(percentage / maxStep);
+            double nowStepPer = percentage == 0 ? 0 : (double)percentage / maxStep;
             //現時点の総進捗割合
             double sumPer = oneStepPer * (nowStep - 1);
             //現時点の総進捗割合

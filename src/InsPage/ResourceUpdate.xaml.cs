@@ -78,9 +78,16 @@ namespace InsMan.InsPage
 
 				foreach (var process in Process.GetProcesses())
 				{
-					if (string.Compare(fileName, process.ProcessName, true) != 0 || process.HasExited) continue;
+					try
+					{
+						if (string.Compare(fileName, process.ProcessName, true) != 0 || process.HasExited) continue;
 
-					process.Kill();
+						process.Kill();
+					}
+					catch
+					{
+						// 終了した直後などで失敗しても残りを続ける
+					}
 				}
 			}
 			catch

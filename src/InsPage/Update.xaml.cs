@@ -69,9 +69,10 @@ namespace InsMan.InsPage
                 {
                     EnableInputCtrl(true);
                     OnOk();
+                    return;
                 }
                 //チェック明示モードチェック起動用モジュールの終了待ち処理
-                WaitExitCheckUpdateModule(UpdateModlueProcessId);
+                await System.Threading.Tasks.Task.Run(() => WaitExitCheckUpdateModule(UpdateModlueProcessId));
 
                 //追加コンテンツがあるかどうか確認
                 var prList = await PRContents.GetInstallablePRContentsTaskAsync(UpdateProductShape,
