@@ -1040,7 +1040,7 @@ namespace InsMan.InsPage
         {
             List<String> verTextList = new List<String>();
 
-            installProductList.ForEach(d => d.dataList.ForEach(p =>
+            installProductList.ForEach(d => d.dataList?.ForEach(p =>
             {
                 if (!verTextList.Exists(v => v == p.installVer))
                 {
@@ -1065,7 +1065,7 @@ namespace InsMan.InsPage
                 {
                     return -1;
                 }
-                return verNum1 - verNum2;
+                return Config.IsSameVer(t1, t2) ? 0 : (Config.IsNewVer(t1, t2) ? 1 : -1);
             });
             return verTextList;
         }
@@ -1106,7 +1106,7 @@ namespace InsMan.InsPage
         {
             List<InstallProduct> splitDataListInstallProductList = new List<InstallProduct>();
 
-            installProductList.ForEach(d => d.dataList.ForEach(p =>
+            installProductList.ForEach(d => d.dataList?.ForEach(p =>
             {
                 InstallProduct installProduct = new InstallProduct(d);
                 installProduct.dataList.Clear();
@@ -1268,7 +1268,7 @@ namespace InsMan.InsPage
         {
             //プログラムで×2
             //ダウンロードと解凍の分
-            int countMax = installProductList.Sum(pro => pro.dataList.Sum(data => data.dataPath.Count())) * 2;
+            int countMax = installProductList.Sum(pro => pro.dataList?.Sum(data => data.dataPath.Count()) ?? 0) * 2;
 
             //インストールモードによって動作が変わる場所
             if (installMode == InstallMode.New)
