@@ -30,7 +30,8 @@ namespace InsMan.Cmn
                 {
                     if (0 < jobs.Count)
                     {
-                        job = jobs.Dequeue();
+                        // 終わるまでキューに残す（JobExistsで送信待ちに数える）
+                        job = jobs.Peek();
                     }
                     else
                     {
@@ -47,6 +48,10 @@ namespace InsMan.Cmn
                     catch (Exception)
                     {
                         // 失敗したジョブで残りのジョブを止めない
+                    }
+                    lock (this.jobs)
+                    {
+                        jobs.Dequeue();
                     }
                 }
             }

@@ -113,6 +113,10 @@ namespace InsMan.Tests
             var companies = JObject.Parse(System.IO.File.ReadAllText(Path.Combine(dataDir, "companies.json")));
             Assert.Equal("pass", (string)companies["C001"]["password"]);
 
+            // InitUserInfoの後のログが、送信待ちを終えた時にはサーバーに届いている
+            Log.WaitPostEnd();
+            Assert.Contains("初期会社名登録終了", System.IO.File.ReadAllText(Path.Combine(dataDir, "log.txt")));
+
             // データが二つあっても、先に展開したもの（最初の進捗で作るファイル）は消えない
             var first = Path.Combine(installDir, "first.dat");
             int count = 0;
@@ -129,15 +133,6 @@ namespace InsMan.Tests
             {
                 Install.OnExtractProgressChanged -= onExtract;
             }
-
-            // InitUserInfoの後のログがサーバーに届く
-            Log.WaitPostEnd();
-            var log = Path.Combine(dataDir, "log.txt");
-            for (int i = 0; i < 50 && !(System.IO.File.Exists(log) && System.IO.File.ReadAllText(log).Contains("初期会社名登録終了")); i++)
-            {
-                await Task.Delay(100);
-            }
-            Assert.Contains("初期会社名登録終了", System.IO.File.ReadAllText(log));
         }
 
         [Fact]

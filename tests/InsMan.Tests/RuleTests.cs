@@ -191,11 +191,19 @@ namespace InsMan.Tests
         }
 
         [Fact]
-        public void WorkerThread_RunsTheNextJobAfterOneThrows()
+        public void WorkerThread_CountsTheRunningJobAndGoesOnAfterOneThrows()
         {
             using (var thread = new WorkerThread())
+            using (var running = new System.Threading.ManualResetEvent(false))
+            using (var release = new System.Threading.ManualResetEvent(false))
             using (var done = new System.Threading.ManualResetEvent(false))
             {
+                // 実行中のジョブも送信待ち（Log.WaitPostEnd）に残っている
+                thread.Add(() => { running.Set(); release.WaitOne(); });
+                Assert.True(running.WaitOne(5000));
+                Assert.True(thread.JobExists());
+                release.Set();
+
                 thread.Add(() => throw new InvalidOperationException());
                 thread.Add(() => done.Set());
                 Assert.True(done.WaitOne(5000));
