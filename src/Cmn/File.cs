@@ -423,7 +423,7 @@ namespace InsMan.Cmn
                 string fromDir = System.IO.Path.GetDirectoryName(fromFilePath);
                 string toDir = System.IO.Path.GetDirectoryName(toFilePath);
 
-                Process proc = new Process();
+                using Process proc = new Process();
                 proc.StartInfo.Arguments = $"\"{fromDir}\" \"{toDir}\" \"{fromName}\" /NP /COPYALL";
                 proc.StartInfo.FileName = ri.FullName;
                 proc.StartInfo.CreateNoWindow = true;
@@ -533,6 +533,7 @@ namespace InsMan.Cmn
             // 進捗率計算のため、指定したファイル数を総数とする
             fileMaxcount = targetFiles.Count;
             copyCount = 0;
+            bool result = true;
             foreach (var targetFile in targetFiles)
             {
                 // コピー元
@@ -549,9 +550,13 @@ namespace InsMan.Cmn
                     copyCount++;
                     OnCopyProgressChanged(copyCount, fileMaxcount);
                 }
+                else
+                {
+                    result = false;
+                }
             }
 
-            return true;
+            return result;
         }
 
         /// <summary>
@@ -590,7 +595,8 @@ namespace InsMan.Cmn
                 }
             }
 
-            // 指定したディレクトリ直下のファイルのコピー
+            // 指定したディレクトリ直下のファイルのコピー（一つでも失敗したらfalseを返す）
+            bool result = true;
             System.Collections.Generic.IEnumerable<string> files = null;
             try
             {
@@ -599,6 +605,7 @@ namespace InsMan.Cmn
             catch (Exception e)
             {
                 Log.InstallStep($"{fromPath}：ファイル一覧取得失敗（ファイルコピーのため）：{e.Message}", true);
+                result = false;
             }
             if (files != null)
             {
@@ -618,6 +625,10 @@ namespace InsMan.Cmn
                         {
                             copyCount++;
                             OnCopyProgressChanged(copyCount, fileMaxcount);
+                        }
+                        else
+                        {
+                            result = false;
                         }
                     }
                 }
@@ -653,11 +664,11 @@ namespace InsMan.Cmn
                         }
                     }
                     string toDirPath = System.IO.Path.Combine(toPath, dirName);
-                    await CopyDirectoryTaskAsync(path, toDirPath, ignoreExts, ignoreRootDirs, false);
+                    result &= await CopyDirectoryTaskAsync(path, toDirPath, ignoreExts, ignoreRootDirs, false);
                 }
             }
 
-            return true;
+            return result;
         }
 
         /// <summary>

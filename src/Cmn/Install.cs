@@ -506,7 +506,7 @@ namespace InsMan.Cmn
 					String downloadDataFilePath = MakeDownloadLocalPath(dataPath, true, info.installTargetDir);
 					if (!await IsDownloaded(dataPath.remotePath, downloadDataFilePath))
 					{
-						WebClientProxy webClient = new WebClientProxy();
+						using WebClientProxy webClient = new WebClientProxy();
 						webClient.DownloadProgressChanged += new DownloadProgressChangedEventHandler((s, e) =>
 						{
 							OnDownloadProgressChanged(s, e, info, downloadVer);
@@ -676,7 +676,7 @@ namespace InsMan.Cmn
 			}
 			try
 			{
-				Process p = new Process();
+				using Process p = new Process();
 				p.StartInfo.FileName = filePath;
 				p.Start();
 				await p.WaitForExitAsync();
@@ -704,7 +704,7 @@ namespace InsMan.Cmn
 			String logKey = InstallLog.MakeUniqKey();
 			try
 			{
-				Process p = new Process
+				using Process p = new Process
 				{
 
 					StartInfo =
@@ -850,7 +850,7 @@ namespace InsMan.Cmn
 				return string.Empty;
 			}
 			DownloadedInstallationList.Add(downloadFullPath);
-			Process p = new Process
+			using Process p = new Process
 			{
 				StartInfo =
 					{
@@ -877,7 +877,7 @@ namespace InsMan.Cmn
 			try
 			{
 				String logKey = InstallLog.MakeUniqKey();
-				Process p = new Process();
+				using Process p = new Process();
 				p.StartInfo.Arguments = MakeProductArguments(logKey, info, data, installEvent, isUpdateDataFile ? InstallType.Update : InstallType.New,netType);
 				p.StartInfo.FileName = installationModluePath;
 				p.Start();
@@ -1460,7 +1460,7 @@ namespace InsMan.Cmn
 			}
 			String fullPath1 = Path.GetFullPath(ad1Path);
 			String fullPath2 = Path.GetFullPath(checkPath);
-			if (fullPath1 == fullPath2)
+			if (File.IsSameDir(fullPath1, fullPath2))
 			{
 				Log.InstallStep(String.Format("インストール先にAD-1のインストールを確認"), false);
 				return true;

@@ -160,7 +160,7 @@ namespace InsMan.Cmn
 			serializerSettings.ContractResolver = new CamelCasePropertyNamesContractResolver();
 			serializerSettings.Formatting = Formatting.Indented;
 
-			return JsonConvert.SerializeObject(data, Formatting.Indented);
+			return JsonConvert.SerializeObject(data, serializerSettings);
 		}
 
 		//アップデートモジュール情報リクエスト

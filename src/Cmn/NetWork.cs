@@ -38,7 +38,7 @@ namespace InsMan.Cmn
             {
                 try
                 {
-                    client.OpenRead(url);
+                    client.OpenRead(url).Close();
                     return client.ResponseHeaders["ETag"].Trim('"');
                 }
                 catch

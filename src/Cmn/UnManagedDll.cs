@@ -40,6 +40,8 @@ namespace InsMan.Cmn
 				return null;
 
 			IntPtr functionPtr = GetProcAddress(moduleHandle, method);
+			if (functionPtr == IntPtr.Zero)
+				return null;
 			return Marshal.GetDelegateForFunctionPointer(functionPtr, typeof(T)) as T;
 		}
 		//-------------------------------------------------

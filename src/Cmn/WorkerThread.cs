@@ -55,6 +55,8 @@ namespace InsMan.Cmn
                     }
                 }
             }
+            // 止まったスレッドが待機ハンドルを閉じる
+            ev.Close();
         }
 
         public void Add(Action job)

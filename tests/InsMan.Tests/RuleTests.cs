@@ -224,5 +224,24 @@ namespace InsMan.Tests
             Assert.True(WinCtrl.CanInstallPath(out msg, Path.Combine(work, "Example Software")));
             Assert.Equal(string.Empty, msg);
         }
+
+        [Fact]
+        public void SameAD1InstallPath_IgnoresCaseAndTrailingSeparator()
+        {
+            const string ad1Key = @"SOFTWARE\Example Software\MADRIC AD-1";
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(ad1Key))
+            {
+                key.SetValue("InstallPath", Path.Combine(work, "AD-1") + Path.DirectorySeparatorChar);
+            }
+            try
+            {
+                Assert.True(Install.IsSameAD1InstallPath(Path.Combine(work, "ad-1")));
+                Assert.False(Install.IsSameAD1InstallPath(Path.Combine(work, "AD-2")));
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKey(ad1Key);
+            }
+        }
     }
 }
