@@ -595,8 +595,10 @@ namespace InsMan.Cmn
                 }
             }
 
-            // 指定したディレクトリ直下のファイルのコピー（一つでも失敗したらfalseを返す）
+            // 一つでもコピーに失敗したらfalseを返す
             bool result = true;
+
+            // 指定したディレクトリ直下のファイルのコピー
             System.Collections.Generic.IEnumerable<string> files = null;
             try
             {
