@@ -164,8 +164,8 @@ namespace InsMan.Cmn
 					}
 				}
 
-				InstallProductConfig installProduct = new InstallProductConfig();
-				InstallProduct downloadInstallProduct = await installProduct.DownloadInstallConfigTaskAsync((int)installShape);
+				InstallProductConfig installProductConfig = new InstallProductConfig();
+				InstallProduct downloadInstallProduct = await installProductConfig.DownloadInstallConfigTaskAsync((int)installShape);
 				LiInfo installLicense = installLicenseList.Find((li) => { return li.ProductId == Config.GetWebLiProductShape(installShape); });
 				if (installLicense != null)
 				{
@@ -244,7 +244,7 @@ namespace InsMan.Cmn
 				checkProduct.dataList = dataList;
 				checkProduct.licenseId = installLicense.LicenseId;
 				checkProduct.ProductIdShape = Config.GetProductShape(installLicense.ProductId);
-				if ((0 < checkProduct.dataList.Count()))
+				if (0 < checkProduct.dataList.Count())
 				{
 					productList.Add(checkProduct);
 				}
@@ -275,7 +275,7 @@ namespace InsMan.Cmn
 					checkProduct.licenseId = installLicense.LicenseId;
 					checkProduct.ProductIdShape = Config.GetProductShape(installLicense.ProductId);
 					checkProduct.installTargetDir = installTargetDir;
-					if ((0 < checkProduct.dataList.Count()))
+					if (0 < checkProduct.dataList.Count())
 					{
 						productList.Add(checkProduct);
 					}
@@ -407,8 +407,8 @@ namespace InsMan.Cmn
 					{
 						continue;
 					}
-					String localInstalldate = await DownloadInstallationTaskAsync(installProduct, data);
-					if (String.IsNullOrEmpty(localInstalldate))
+					String installationModulePath = await DownloadInstallationTaskAsync(installProduct, data);
+					if (String.IsNullOrEmpty(installationModulePath))
 					{
 						return false;
 					}
@@ -647,9 +647,9 @@ namespace InsMan.Cmn
 				for (int i = 0; i < downloadProduct.children.Count(); ++i)
 				{
 					var child = downloadProduct.children[i];
-					InstallProduct childDic;
-					GetProductList(out childDic, child, installLicenseInfo, installedProductList, optionType, fullInstallMode);
-					installPrduct.children.Add(childDic);
+					InstallProduct childProduct;
+					GetProductList(out childProduct, child, installLicenseInfo, installedProductList, optionType, fullInstallMode);
+					installPrduct.children.Add(childProduct);
 				}
 			}
 		}
@@ -829,13 +829,13 @@ namespace InsMan.Cmn
 		}
 		private static async Task<string> DownloadInstallationTaskAsync(InstallProduct info, Data data)
 		{
-			InstallationConfig InstallationConfig = await DownloadInstallationConfig(info, data);
-			if (InstallationConfig == null)
+			InstallationConfig installationConfig = await DownloadInstallationConfig(info, data);
+			if (installationConfig == null)
 			{
 				return string.Empty;
 			}
 			String rootDir = AppDomain.CurrentDomain.BaseDirectory;
-			String localDataFilePath = System.IO.Path.Combine(rootDir, InstallationConfig.localPath);
+			String localDataFilePath = System.IO.Path.Combine(rootDir, installationConfig.localPath);
 			if (System.IO.File.Exists(localDataFilePath))
 			{
 				return localDataFilePath;
@@ -845,7 +845,7 @@ namespace InsMan.Cmn
 			{
 				return downloadFullPath;
 			}
-			if (!await DownloadInstallationModule(downloadFullPath, InstallationConfig))
+			if (!await DownloadInstallationModule(downloadFullPath, installationConfig))
 			{
 				return string.Empty;
 			}
@@ -915,14 +915,14 @@ namespace InsMan.Cmn
 			};
 			return await Zip.DecompressRootOverWriteIgnoreTaskAsync(dataFilePath, extractPath, overWriteIgnoreFileMap, "ZIP_PASSWORD_PLACEHOLDER");
 		}
-		private static async Task<Boolean> ExtractInstallDataToRootTaskAsync(Stream stream, String filePath, InstallProduct info)
+		private static async Task<Boolean> ExtractInstallDataToRootTaskAsync(Stream stream, String extractPath, InstallProduct info)
 		{
 			Zip.InitEventProc();
 			Zip.OnExtractProgressChanged += delegate (object s, ExtractProgressEventArgs e, int n, int m)
 			{
 				OnExtractProgressChanged(s, e, n, m, info);
 			};
-			return await Zip.DecompressRootTaskAsync(stream, filePath, "ZIP_PASSWORD_PLACEHOLDER");
+			return await Zip.DecompressRootTaskAsync(stream, extractPath, "ZIP_PASSWORD_PLACEHOLDER");
 		}
 
 		public static String UninstallModulePath(DataShape dataShape)
@@ -935,8 +935,8 @@ namespace InsMan.Cmn
 			String installedDir = Config.InstalledAppDataPath(productShape);
 			String programDir = Path.Combine(installedDir, "Uninstall");
 			File.CreateDir(programDir);
-			var UninstalledPath = Path.Combine(programDir, installationModuleName);
-			return UninstalledPath;
+			var uninstallModulePath = Path.Combine(programDir, installationModuleName);
+			return uninstallModulePath;
 		}
 
 		public static void MoveInstallationModule(String installationModluePath, DataShape dataShape)
@@ -1073,12 +1073,12 @@ namespace InsMan.Cmn
 			{
 				return false;
 			}
-			String instance_path = System.IO.Path.Combine(installDir, appCodeFile);
-			if (String.IsNullOrEmpty(instance_path))
+			String appCodeFilePath = System.IO.Path.Combine(installDir, appCodeFile);
+			if (String.IsNullOrEmpty(appCodeFilePath))
 			{
 				return false;
 			}
-			if (!System.IO.File.Exists(instance_path))
+			if (!System.IO.File.Exists(appCodeFilePath))
 			{
 				return false;
 			}
@@ -1118,12 +1118,12 @@ namespace InsMan.Cmn
 			{
 				return false;
 			}
-			var instance_path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(regInstallPath), "program", "PMAGIC_P.exe");
-			if (!System.IO.File.Exists(instance_path))
+			var pmagicExePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(regInstallPath), "program", "PMAGIC_P.exe");
+			if (!System.IO.File.Exists(pmagicExePath))
 			{
 				return false;
 			}
-			FileVersionInfo myFileVersionInfo = FileVersionInfo.GetVersionInfo(instance_path);
+			FileVersionInfo myFileVersionInfo = FileVersionInfo.GetVersionInfo(pmagicExePath);
 			if (11 < myFileVersionInfo.FileMajorPart)
 			{
 				return false;
@@ -1240,10 +1240,10 @@ namespace InsMan.Cmn
 			List<InstallProduct> prContentsList = await PRContents.GetInstallablePRContentsTaskAsync(shape, null, Config.LoadOptionType(shape), list?.First()?.installTargetDir);
 			List<InstallProduct> mergedList = new List<InstallProduct>(list);
 			PRContents.AddPRInstallContentsList(ref mergedList, prContentsList, false);
-			return CheckInstallFreeSpaceTaskAsync(mergedList, mode, null, false);
+			return CheckInstallFreeSpace(mergedList, mode, null, false);
 		}
 
-		public static StringBuilder CheckInstallFreeSpaceTaskAsync(List<InstallProduct> list, InstallMode mode, OverwriteSettingPaths overwritePaths = null, bool appendErrorMsg = true)
+		public static StringBuilder CheckInstallFreeSpace(List<InstallProduct> list, InstallMode mode, OverwriteSettingPaths overwritePaths = null, bool appendErrorMsg = true)
 		{
 			if (Config.DebugMode)
 			{
@@ -1368,10 +1368,10 @@ namespace InsMan.Cmn
 			foreach (String file in copyFiles)
 			{
 				String ad1Path = Path.Combine(ad1BukkenSysPath, file);
-				String targetPath2 = Path.Combine(installBukkenSysPath, file);
+				String targetFilePath = Path.Combine(installBukkenSysPath, file);
 				if (System.IO.File.Exists(ad1Path))
 				{
-					await File.CopyFile(ad1Path, targetPath2);
+					await File.CopyFile(ad1Path, targetFilePath);
 				}
 			}
 		}
@@ -1403,9 +1403,9 @@ namespace InsMan.Cmn
 		public static bool AsBukkenMDBExists(String installDir)
 		{
 			Log.InstallStep(String.Format("{0}に「D00_BUKKEN.mdb」が存在しているか確認", installDir), false);
-			var file = System.IO.File.Exists(System.IO.Path.Combine(installDir, "CGBK", "DATA", "D00_BUKKEN.mdb"));
-			Log.InstallStep(String.Format("「D00_BUKKEN.mdb」の確認結果：{0}", file), false);
-			return file;
+			var exists = System.IO.File.Exists(System.IO.Path.Combine(installDir, "CGBK", "DATA", "D00_BUKKEN.mdb"));
+			Log.InstallStep(String.Format("「D00_BUKKEN.mdb」の確認結果：{0}", exists), false);
+			return exists;
 		}
 
 		public static MaintenanceInfo DonwloadMaintenanceInfo()
