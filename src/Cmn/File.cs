@@ -434,7 +434,7 @@ namespace InsMan.Cmn
 
                 // ロボコピーのリターンコード
                 // 0～7は正常
-                return proc.ExitCode < 8 ? true : false;
+                return proc.ExitCode < 8;
             }
             catch (Exception)
             {
@@ -861,10 +861,10 @@ namespace InsMan.Cmn
         public static async Task<bool> IsSameFileHash(string filePath, string checkHash)
         {
             // マルチパートMD5ハッシュの計算を行う
-            int chunk = 0;
-            if (IsMultipartEtag(out chunk, checkHash))
+            int multipartSplitCount = 0;
+            if (IsMultipartEtag(out multipartSplitCount, checkHash))
             {
-                return await IsSameMultipartEtagTaskAsync(filePath, chunk, checkHash);
+                return await IsSameMultipartEtagTaskAsync(filePath, multipartSplitCount, checkHash);
             }
 
             var hash = await GetFileHashTaskAsync(filePath);

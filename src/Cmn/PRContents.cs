@@ -21,9 +21,9 @@ namespace InsMan.Cmn
         {
             // WebLi情報を所得する為のIDとパスワードを取得
             // ファイルに保存されていた情報ではなく、インストーラに直接入力された情報
-            if (!WebLi.LoadLoginUserInfo(out string mofAuthId, out string mofAuthPass, out string name))
+            if (!WebLi.LoadLoginUserInfo(out string id, out string pass, out string name))
                 return null;
-            var liInfoList = WebLi.GetAllInfo(mofAuthId, mofAuthPass);
+            var liInfoList = WebLi.GetAllInfo(id, pass);
             if (liInfoList == null)
                 return null;
 
@@ -97,8 +97,8 @@ namespace InsMan.Cmn
                     return new List<InstallProduct>();
 
                 // 現在最新のプロダクトの全PRコンテンツ情報を取得
-                var webiConfig = new InstallProductConfig();
-                var allPRContentsList = await webiConfig.GetAllPRInstallConfigTaskAsync((int)installProductShape);
+                var installProductConfig = new InstallProductConfig();
+                var allPRContentsList = await installProductConfig.GetAllPRInstallConfigTaskAsync((int)installProductShape);
 
                 // 本体バージョンより新しいPRだけ
                 var installablePRContentsList = allPRContentsList.Where((d) => Config.IsNewVer(d.prVer, currentBaseProgramVer)).ToList();
@@ -108,7 +108,7 @@ namespace InsMan.Cmn
 
                 var installContentsList =
                     (DownloadTreeInfo == null) ?
-                    Json.ToInstallProductList(webiConfig.DonwloadPRContentsUpdateConfig(installablePRContentsList)) :
+                    Json.ToInstallProductList(installProductConfig.DonwloadPRContentsUpdateConfig(installablePRContentsList)) :
                     GetPRInstallProductList(installablePRContentsList, DownloadTreeInfo);
                 // 製品名を補足
                 installContentsList.ForEach((d) =>

@@ -157,20 +157,20 @@ namespace InsMan.Cmn
         {
             if (GetWorkFiles(out string[] workFiles) == false) return false;
             
-            foreach (var fileTime in workFiles)
+            foreach (var workFile in workFiles)
             {
-                string fileName = Path.GetFileName(fileTime);
-                string dirPath = Path.GetDirectoryName(fileTime);
+                string fileName = Path.GetFileName(workFile);
+                string dirPath = Path.GetDirectoryName(workFile);
                 string replaceName = fileName.Replace(workFileKey, finishFileKey);
                 string newFile = Path.Combine(dirPath, replaceName);
                 try
                 {
                     if (System.IO.File.Exists(newFile)) File.DeleteFile(newFile);
-                    System.IO.File.Move(fileTime, newFile);
+                    System.IO.File.Move(workFile, newFile);
                 }
                 catch
                 {
-                    File.DeleteFile(fileTime);
+                    File.DeleteFile(workFile);
                 }
             }
             return true;
@@ -202,8 +202,8 @@ namespace InsMan.Cmn
             };
             data.installStep = new List<ResumeStep>();
 
-            var fileTime = $"{workFileKey}{data.installTime.ToString(fileFormat)}.json";
-            ResumeFilePath = Path.Combine(GetInstallHistoryDir(), fileTime);
+            var fileName = $"{workFileKey}{data.installTime.ToString(fileFormat)}.json";
+            ResumeFilePath = Path.Combine(GetInstallHistoryDir(), fileName);
             return true;
         }
 
@@ -215,7 +215,7 @@ namespace InsMan.Cmn
         private static DateTime ResumeFileToDateTime(string filePath)
         {
             var fileName = Path.GetFileNameWithoutExtension(filePath);
-            var parsed = DateTime.TryParseExact(fileName, $"{workFileKey}_yyyy年MM月dd日HH時mm分", null, System.Globalization.DateTimeStyles.None, out DateTime result);
+            var parsed = DateTime.TryParseExact(fileName, $"{workFileKey}{fileFormat}", null, System.Globalization.DateTimeStyles.None, out DateTime result);
             if (parsed == false) return DateTime.MinValue;
             return result;
         }

@@ -25,7 +25,7 @@ namespace InsMan.Cmn
                     break;
                 }
 
-                var job = (Action)null;
+                Action job = null;
                 lock (this.jobs)
                 {
                     if (0 < jobs.Count)
