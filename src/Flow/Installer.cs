@@ -218,10 +218,10 @@ namespace InsMan.Flow
             if (Installer.IsInstalledAsCloud(out string installver) == true)
             {
                 //インストーラーのversion
-                var installer = Cmn.Config.GetInstallerVer();
+                var installerVer = Cmn.Config.GetInstallerVer();
 
                 //同Verインストール済みならmodeをへ修復Repairへ更新
-                if (Cmn.Config.IsSameVer(installver, installer))
+                if (Cmn.Config.IsSameVer(installver, installerVer))
                 {
                     //修復mode
                     mode = InstallMode.Repair;
@@ -229,7 +229,7 @@ namespace InsMan.Flow
                     Cmn.Log.InstallStep($"同Verがインストール済みなため修復モード開始");
                 }
                 //旧Verインストール済みならmode.installverを引数としてmode-をアップデートへ移行
-                else if (Cmn.Config.IsNewVer(installer, installver))
+                else if (Cmn.Config.IsNewVer(installerVer, installver))
                 {
                     //更新mode
                     mode = InstallMode.Update;

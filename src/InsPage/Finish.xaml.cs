@@ -246,10 +246,10 @@ namespace InsMan.InsPage
 				Log.InstallStep($"{productName}は正常にインストールされませんでした。", true);
 
 			}
-			else if ((Config.AccessRuleErrorFlg && IsSuccessAsInstall()))
+			else if (Config.AccessRuleErrorFlg && IsSuccessAsInstall())
 			{
-				var asFlclosure = $"但し、他のユーザーアカウントに切り替えてA's（エース）をご利用になる{Environment.NewLine}可能性がある場合は、本プログラムを閉じてから、「各種ツール」の「その他」{Environment.NewLine}の「ﾌｧｲﾙｱｸｾｽ権限開放ﾂｰﾙ」を実行してください。{Environment.NewLine}";
-				installedMessage.Inlines.Add(new Run(asFlclosure) { FontSize = 14, Foreground = Brushes.Blue });
+				var accessRuleNote = $"但し、他のユーザーアカウントに切り替えてA's（エース）をご利用になる{Environment.NewLine}可能性がある場合は、本プログラムを閉じてから、「各種ツール」の「その他」{Environment.NewLine}の「ﾌｧｲﾙｱｸｾｽ権限開放ﾂｰﾙ」を実行してください。{Environment.NewLine}";
+				installedMessage.Inlines.Add(new Run(accessRuleNote) { FontSize = 14, Foreground = Brushes.Blue });
 			}
 
 			installedMessage.Inlines.Add(new Run($"「終了」をクリックし、インストーラーを終了します。" + Environment.NewLine) { FontSize = 14 });
@@ -259,10 +259,10 @@ namespace InsMan.InsPage
 				var tryAgain = Trial.TrialMode || this.InstallMode != InstallMode.New 
 					? $"何度か繰り返しても正常に終了しない場合は、セキュリティ設定などが影響している可能性があります。{Environment.NewLine}弊社担当までお問い合わせください。"
 					: $"念のため環境引継ぎONの場合は、OFFにして再度インストールを実行して頂き、{Environment.NewLine}正常に終了しない場合は、弊社担当までお問い合わせください。";
-				installedMessage.Inlines.Add(new Run($"{tryAgain}") { FontSize = 14 });
+				installedMessage.Inlines.Add(new Run(tryAgain) { FontSize = 14 });
 			}
 			var installTargetProduct = InstalledProductList == null ? 0 : InstalledProductList.Count <= 0 ? 0 : InstalledProductList?.First().ProductIdShape;
-			if ((int)installTargetProduct == 9 && this.ErrorProductShape != ProductShape.AsCloud)
+			if (installTargetProduct == ProductShape.AsCloud && this.ErrorProductShape != ProductShape.AsCloud)
 			{
 				var extra = new StringBuilder();
 				extra.AppendLine("【注意】");
