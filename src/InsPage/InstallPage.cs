@@ -637,7 +637,7 @@ namespace InsMan.InsPage
             //デバックモードかどうか
             Config.CheckDebugMode();
             EnableInputCtrl(false);
-            PercentageText.Text = (0).ToString() + "%";
+            PercentageText.Text = "0%";
 
             InitInstallAll();
             //最大ステップ数の取得
@@ -810,7 +810,7 @@ namespace InsMan.InsPage
                 Hyperlink link = new Hyperlink();
                 link.NavigateUri = new Uri(data.path);
                 link.Inlines.Add(data.text);
-                link.RequestNavigate += new System.Windows.Navigation.RequestNavigateEventHandler(hyperlinkPrivacy_RequestNavigate);
+                link.RequestNavigate += new System.Windows.Navigation.RequestNavigateEventHandler(hyperlinkReleaseNote_RequestNavigate);
 
                 AddNewReleaseNoteLink(link);
             }
@@ -1075,7 +1075,7 @@ namespace InsMan.InsPage
         /// </summary>
         /// <param name="installProductList"></param>
         /// <returns></returns>
-        List<int> MakeDataIdTextList(List<InstallProduct> installProductList)
+        List<int> MakeDataIdList(List<InstallProduct> installProductList)
         {
             List<int> dataIdList = installProductList.Select(d => d.dataId).ToList();
             dataIdList.Sort();
@@ -1146,7 +1146,7 @@ namespace InsMan.InsPage
                 List<String> verTextList = MakeVersionTextList(installProductList);
 
                 //データＩＤ順に並んだのリストを作る
-                List<int> dataIdList = MakeDataIdTextList(installProductList);
+                List<int> dataIdList = MakeDataIdList(installProductList);
 
                 List<InstallProduct> dataIdInstallProductList = SortDataIdOrderInstallProductList(dataIdList, installProductList);
 
@@ -1372,7 +1372,7 @@ namespace InsMan.InsPage
             }
             EnableInputCtrl(false);
             ProgressText.Text = "インストール準備中...";
-            PercentageText.Text = (0).ToString() + "%";
+            PercentageText.Text = "0%";
 
             InitInstallAll();
 
@@ -1428,9 +1428,9 @@ namespace InsMan.InsPage
         public async Task<bool> CopySilentInstallModlue(string installTargetDir, ProductShape productShape)
         {
 
-            string localDataDirName = AppDomain.CurrentDomain.BaseDirectory;
+            string baseDir = AppDomain.CurrentDomain.BaseDirectory;
             string productName = Enum.GetName(typeof(ProductShape), productShape);
-            await File.CopyDirectoryTaskAsync(Path.Combine(localDataDirName, "DATA", "File", productName), installTargetDir, null, null, false);
+            await File.CopyDirectoryTaskAsync(Path.Combine(baseDir, "DATA", "File", productName), installTargetDir, null, null, false);
             return true;
         }
 
@@ -1442,17 +1442,17 @@ namespace InsMan.InsPage
         /// <returns>インストーラーの情報</returns>
         private InstallerData MakeInstallerData(bool offlineMode, ProductShape productShape, OptionInstall optionType)
         {
-            OptionInstall config = OptionInstall.Non;
+            OptionInstall option = OptionInstall.Non;
 
             if (productShape == ProductShape.MyHomePalette || productShape == ProductShape.Reform)
             {
-                config = optionType;
+                option = optionType;
             }
             else
             {
-                config = OptionInstall.Non;
+                option = OptionInstall.Non;
             }
-            return new InstallerData { NetType = offlineMode == true ? NetConnectionType.Offline : NetConnectionType.Online, Option = config };
+            return new InstallerData { NetType = offlineMode == true ? NetConnectionType.Offline : NetConnectionType.Online, Option = option };
         }
 
         /// <summary>
@@ -1679,7 +1679,7 @@ namespace InsMan.InsPage
             return productList;
         }
 
-        public void hyperlinkPrivacy_RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
+        public void hyperlinkReleaseNote_RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
         {
             Log.InstallStep("更新内容を開く");
             try
